@@ -348,7 +348,9 @@ namespace BrandedSetup.ViewModels
                         CheckRequirementsLblVisible = Visibility.Visible;
                         NextButtonEnabled = false;
                         DoEvents();
-                        CheckRequirements();
+                        // A failed check has already shut the wizard down with -1.
+                        if (!CheckRequirements())
+                            break;
                         Thread.Sleep(1000);
                         MoveNext();
                         break;
@@ -520,7 +522,7 @@ namespace BrandedSetup.ViewModels
             host.GetManifestAsync();
         }
 
-        private void CheckRequirements()
+        private bool CheckRequirements()
         {
             try
             {
@@ -528,6 +530,7 @@ namespace BrandedSetup.ViewModels
                 // exception's own message is shown and the wizard exits with -1.
                 host.AssertApplicationRequirements(true);
                 Thread.Sleep(1000);
+                return true;
             }
             catch (Exception e)
             {
@@ -535,7 +538,7 @@ namespace BrandedSetup.ViewModels
                     MessageBoxButton.OK,
                     MessageBoxImage.Error);
                 Application.Current.Shutdown(-1);
-                return;
+                return false;
             }
         }
 
