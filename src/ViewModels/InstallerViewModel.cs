@@ -307,16 +307,16 @@ namespace BrandedSetup.ViewModels
                         var externalSettings = DefaultExternalSettingsFactory.Create();
                         try
                         {
-                            var vm = new ExternalSettingsRepository(new AppDataValueProvider());
-                            vm.Save(externalSettings);
+                            var repository = new ExternalSettingsRepository(new AppDataValueProvider());
+                            repository.Save(externalSettings);
                         }
                         catch (Exception exc)
                         {
                             System.Diagnostics.Debugger.Log(1, "exc", exc.Message);
                             try
                             {
-                                var vm = new ExternalSettingsRepository(new RegistryValueProvider());
-                                vm.Save(externalSettings);
+                                var repository = new ExternalSettingsRepository(new RegistryValueProvider());
+                                repository.Save(externalSettings);
                             }
                             catch (Exception exc1)
                             {
