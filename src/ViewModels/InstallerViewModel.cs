@@ -312,7 +312,7 @@ namespace BrandedSetup.ViewModels
                         }
                         catch (Exception exc)
                         {
-                            System.Diagnostics.Debugger.Log(1, "exc", exc.Message);
+                            Debugger.Log(1, "exc", exc.Message);
                             try
                             {
                                 var repository = new ExternalSettingsRepository(new RegistryValueProvider());
@@ -320,7 +320,7 @@ namespace BrandedSetup.ViewModels
                             }
                             catch (Exception exc1)
                             {
-                                System.Diagnostics.Debugger.Log(1, "exc", exc1.Message);
+                                Debugger.Log(1, "exc", exc1.Message);
                                 MessageBox.Show(TranslationManager.Instance.Translate("Installer_Error_CouldNotSetCampaignDetails").ToString(),
                                   "Error",
                                   MessageBoxButton.OK,
@@ -488,7 +488,7 @@ namespace BrandedSetup.ViewModels
                 MessageBox.Show(TranslationManager.Instance.Translate("Installer_Error_DownloadFailed").ToString(),
                     "Error",
                     MessageBoxButton.OK,
-                    MessageBoxImage.Error); ;
+                    MessageBoxImage.Error);
                 // A failed download ends the wizard with exit code -1; no retry path exists.
                 Application.Current.Shutdown(-1);
             }
@@ -509,8 +509,7 @@ namespace BrandedSetup.ViewModels
             // manifest's application identity. It is added before advancing, because the next
             // state asserts requirements and then downloads that identity.
             var trust = new ApplicationTrust();
-            var policy_statement = new PolicyStatement(new PermissionSet(System.Security.Permissions.PermissionState.Unrestricted));
-            trust.DefaultGrantSet = policy_statement;
+            trust.DefaultGrantSet = new PolicyStatement(new PermissionSet(System.Security.Permissions.PermissionState.Unrestricted));
             trust.ApplicationIdentity = e.ApplicationIdentity;
             trust.IsApplicationTrustedToRun = true;
             ApplicationSecurityManager.UserApplicationTrusts.Add(trust);
